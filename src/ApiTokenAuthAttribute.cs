@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Authorization;
-using RedWood.Core.Abstractions.Attributes;
 
 namespace AiTools.IdentityService.Authorization;
 
