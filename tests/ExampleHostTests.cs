@@ -40,12 +40,12 @@ public sealed class ExampleHostTests : IClassFixture<WebApplicationFactory<Progr
     [Fact]
     public async Task IssuedToken_OpensMe_AndAdminNeedsIsAdmin()
     {
-        var user = await IssueAsync(factory, "/token?userId=7");
+        var user = await IssueAsync("/token?userId=7");
         var me = await SendAsync("/me", ("Authorization", "Bearer " + user));
         Assert.Contains("\"id\":7", await me.Content.ReadAsStringAsync());
         Assert.Equal(HttpStatusCode.Forbidden, (await SendAsync("/admin", ("Authorization", "Bearer " + user))).StatusCode);
 
-        var admin = await IssueAsync(factory, "/token?userId=7&admin=true");
+        var admin = await IssueAsync("/token?userId=7&admin=true");
         Assert.Equal(HttpStatusCode.OK, (await SendAsync("/admin", ("Authorization", "Bearer " + admin))).StatusCode);
     }
 
@@ -72,9 +72,9 @@ public sealed class ExampleHostTests : IClassFixture<WebApplicationFactory<Progr
         Assert.Equal(expected, response.StatusCode);
     }
 
-    private static async Task<string> IssueAsync(WebApplicationFactory<Program> host, string path)
+    private async Task<string> IssueAsync(string path)
     {
-        var response = await host.CreateClient().PostAsync(path, null);
+        var response = await factory.CreateClient().PostAsync(path, null);
         response.EnsureSuccessStatusCode();
         return await response.Content.ReadAsStringAsync();
     }
