@@ -30,7 +30,7 @@ builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
             IssuerSigningKey = new SymmetricSecurityKey(JwtKeyBytes.Resolve(jwt.AccessTokenKey)),
         };
     })
-    .AddAiToolsGatewayHeaderAuthentication();
+    .AddAiToolsGatewayHeaderAuthentication(configure: options => builder.Configuration.GetSection("GatewayHeader").Bind(options));
 
 var app = builder.Build();
 app.UseAuthentication();

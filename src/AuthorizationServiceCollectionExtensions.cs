@@ -15,6 +15,6 @@ public static class AuthorizationServiceCollectionExtensions
     public static AuthenticationBuilder AddAiToolsGatewayHeaderAuthentication(
         this AuthenticationBuilder builder,
         string scheme = GatewayHeaderAuthenticationDefaults.AuthenticationScheme,
-        Action<AuthenticationSchemeOptions>? configure = null)
-        => builder.AddScheme<AuthenticationSchemeOptions, GatewayHeaderAuthenticationHandler>(scheme, configure ?? (_ => { }));
+        Action<GatewayHeaderAuthenticationOptions>? configure = null)
+        => builder.AddScheme<GatewayHeaderAuthenticationOptions, GatewayHeaderAuthenticationHandler>(scheme, configure ?? (_ => { }));
 }

@@ -3,6 +3,7 @@ namespace AiTools.IdentityService.Authorization;
 public static class GatewayHeaderAuthenticationDefaults
 {
     public const string AuthenticationScheme = "GatewayHeader";
+    public const string SharedSecretHeader = "X-Gateway-Secret";
     public const string UserIdHeader = "X-User-Id";
     public const string UserNameHeader = "X-User-Name";
     public const string MachineIdHeader = "X-Machine-Id";

@@ -1,5 +1,7 @@
 using System.Globalization;
 using System.Security.Claims;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Encodings.Web;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.Extensions.Logging;
@@ -8,11 +10,11 @@ using RedWood.Core.Abstractions.Authentication;
 
 namespace AiTools.IdentityService.Authorization;
 
-/// <summary>Gateway imzalı hop başlıkları → <see cref="ClaimTypes.NameIdentifier"/>.</summary>
-public sealed class GatewayHeaderAuthenticationHandler : AuthenticationHandler<AuthenticationSchemeOptions>
+/// <summary>Gateway hop başlıkları → <see cref="ClaimTypes.NameIdentifier"/>; gateway <c>X-Gateway-Secret</c> ile doğrulanır.</summary>
+public sealed class GatewayHeaderAuthenticationHandler : AuthenticationHandler<GatewayHeaderAuthenticationOptions>
 {
     public GatewayHeaderAuthenticationHandler(
-        IOptionsMonitor<AuthenticationSchemeOptions> options,
+        IOptionsMonitor<GatewayHeaderAuthenticationOptions> options,
         ILoggerFactory logger,
         UrlEncoder encoder)
         : base(options, logger, encoder)
@@ -25,6 +27,13 @@ public sealed class GatewayHeaderAuthenticationHandler : AuthenticationHandler<A
         if (string.IsNullOrWhiteSpace(rawId))
         {
             return Task.FromResult(AuthenticateResult.NoResult());
+        }
+
+        var secret = Request.Headers[GatewayHeaderAuthenticationDefaults.SharedSecretHeader].ToString();
+        if (string.IsNullOrEmpty(Options.SharedSecret) ||
+            !CryptographicOperations.FixedTimeEquals(Encoding.UTF8.GetBytes(secret), Encoding.UTF8.GetBytes(Options.SharedSecret)))
+        {
+            return Task.FromResult(AuthenticateResult.Fail("Gecersiz X-Gateway-Secret header."));
         }
 
         if (!long.TryParse(rawId.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out var userId) ||

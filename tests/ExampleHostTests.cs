@@ -8,6 +8,7 @@ namespace AiTools.IdentityService.Authorization.Tests;
 /// <summary>Örnek sunucu üzerinden her iş.</summary>
 public sealed class ExampleHostTests : IClassFixture<WebApplicationFactory<Program>>
 {
+    private static readonly (string, string) GatewaySecret = ("X-Gateway-Secret", "example-gateway-secret");
     private readonly WebApplicationFactory<Program> factory;
 
     public ExampleHostTests(WebApplicationFactory<Program> factory)
@@ -20,6 +21,7 @@ public sealed class ExampleHostTests : IClassFixture<WebApplicationFactory<Progr
     {
         var response = await SendAsync(
             "/me",
+            GatewaySecret,
             ("X-User-Id", "42"),
             ("X-User-Name", "ayse"),
             ("X-Scopes", "acme:memory:read governance.read"),
@@ -33,7 +35,9 @@ public sealed class ExampleHostTests : IClassFixture<WebApplicationFactory<Progr
         Assert.Equal("user:42", context.GetProperty("identityKey").GetString());
         Assert.Equal("[\"acme\"]", context.GetProperty("allowedProjects").GetRawText());
 
-        Assert.Equal(HttpStatusCode.Unauthorized, (await SendAsync("/me", ("X-User-Id", "abc"))).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await SendAsync("/me", GatewaySecret, ("X-User-Id", "abc"))).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await SendAsync("/me", ("X-User-Id", "42"))).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await SendAsync("/me", ("X-Gateway-Secret", "other"), ("X-User-Id", "42"))).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await SendAsync("/me")).StatusCode);
     }
 
@@ -68,7 +72,7 @@ public sealed class ExampleHostTests : IClassFixture<WebApplicationFactory<Progr
     [InlineData("acme:governance:read", "/governance", HttpStatusCode.Forbidden)]
     public async Task RestRequiredScope(string scopes, string path, HttpStatusCode expected)
     {
-        var response = await SendAsync(path, ("X-User-Id", "42"), ("X-Scopes", scopes));
+        var response = await SendAsync(path, GatewaySecret, ("X-User-Id", "42"), ("X-Scopes", scopes));
         Assert.Equal(expected, response.StatusCode);
     }
 
