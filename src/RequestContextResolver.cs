@@ -77,9 +77,9 @@ public sealed class RequestContextResolver : ICustomRequestContextResolver
             aiToolsRequestContext.User = null;
         }
 
-        aiToolsRequestContext.ActorRole = principal.FindFirst("actor_role")?.Value?.Trim();
+        aiToolsRequestContext.ActorRole = principal.FindFirst(GatewayHeaderAuthenticationDefaults.ActorRoleClaim)?.Value?.Trim();
 
-        aiToolsRequestContext.IdentityKey = principal.FindFirst("identity_key")?.Value?.Trim();
+        aiToolsRequestContext.IdentityKey = principal.FindFirst(GatewayHeaderAuthenticationDefaults.IdentityKeyClaim)?.Value?.Trim();
 
         var granted = principal
             .FindAll("scope")
@@ -87,10 +87,10 @@ public sealed class RequestContextResolver : ICustomRequestContextResolver
             .Where(v => !string.IsNullOrWhiteSpace(v))
             .Select(v => v!)
             .Concat(
-                (principal.FindFirst(JwtKeyContainer.Scopes)?.Value?.Split(
-                     ' ',
-                     StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-                 ?? Array.Empty<string>()).Select(v => v!))
+                principal.FindFirst(JwtKeyContainer.Scopes)?.Value?.Split(
+                    ' ',
+                    StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+                ?? Array.Empty<string>())
             .Distinct(StringComparer.Ordinal)
             .ToArray();
 
