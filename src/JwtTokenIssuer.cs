@@ -21,7 +21,7 @@ public sealed class JwtTokenIssuer
     public JwtTokenIssuer(ITokenResolver tokenResolver, IOptions<JwtSettings> jwtOptions)
     {
         this.tokenResolver = tokenResolver;
-        jwt = jwtOptions.Value;
+        this.jwt = jwtOptions.Value;
     }
 
     public void ValidateConfiguration()
@@ -53,7 +53,6 @@ public sealed class JwtTokenIssuer
         var handler = new JwtSecurityTokenHandler();
         var expires = DateTime.UtcNow.Add(accessLifetime);
 
-        var machineIdResolved = machineId ?? string.Empty;
         var uidStr = userId.ToString(CultureInfo.InvariantCulture);
         var claims = new List<Claim>
         {
@@ -64,7 +63,7 @@ public sealed class JwtTokenIssuer
             new(JwtKeyContainer.Roles, rolesCsv),
             new(JwtKeyContainer.IsAdmin, isAdmin ? "true" : "false"),
             new(JwtKeyContainer.SessionCategory, SessionCategoryManual),
-            new(JwtKeyContainer.MachineId, machineIdResolved),
+            new(JwtKeyContainer.MachineId, machineId ?? string.Empty),
             new(GatewayHeaderAuthenticationDefaults.IdentityKeyClaim, "user:" + uidStr),
         };
         if (!string.IsNullOrWhiteSpace(actorRole))
