@@ -3,6 +3,7 @@ using AiTools.IdentityService.AuthorizationEntity;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace AiTools.IdentityService.Authorization;
 
@@ -49,19 +50,18 @@ public sealed class RestRequiredScopeAttribute : AuthorizeAttribute, IAsyncAutho
             return Task.CompletedTask;
         }
 
-        var rqCtx = context.HttpContext.RequestServices
-            .GetService(typeof(AiToolsRequestContext)) as AiToolsRequestContext;
+        var requestContext = context.HttpContext.RequestServices.GetService<AiToolsRequestContext>();
 
-        if (rqCtx is not null)
+        if (requestContext is not null)
         {
-            rqCtx.IsMcpCall = false;
-            rqCtx.DeclareRequiredScope(required.Resource, required.Action);
+            requestContext.IsMcpCall = false;
+            requestContext.DeclareRequiredScope(required.Resource, required.Action);
         }
 
-        var projectSlug = Global ? null : ResolveProjectSlug(context, rqCtx);
+        var projectSlug = Global ? null : ResolveProjectSlug(context, requestContext);
         if (!string.IsNullOrWhiteSpace(projectSlug))
         {
-            var allowedProjects = rqCtx?.AllowedProjects;
+            var allowedProjects = requestContext?.AllowedProjects;
             if (allowedProjects != null && !ScopeProjectAccess.AllowsProject(allowedProjects, projectSlug))
             {
                 context.Result = new ForbidResult();
